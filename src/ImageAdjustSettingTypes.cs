@@ -1,0 +1,10 @@
+namespace MelraZo.ImageAdjust.Abstrations
+{
+    public enum ImageAdjustSettingTypes
+    {
+        Contrast,
+        Hue,
+        Luminosity,
+        Saturation
+    }
+}
