@@ -121,10 +121,11 @@ namespace MelraZo.ImageAdjust
 
         /// <summary>
         /// Init runs first so the controller and availability flags exist before the stored
-        /// settings are loaded.
+        /// settings are loaded. A sign-in drops the previous user's cached settings first.
         /// </summary>
         public void OnUserLoggedIn(ICortexAuthentication authen)
         {
+            _settingDic.Clear();
             Init();
             GetImageAdjustSetting();
         }
@@ -256,7 +257,9 @@ namespace MelraZo.ImageAdjust
         private void Init()
         {
             // On failure _cc becomes null. Every setter, reset and apply then skips the display,
-            // and the availability flags stay false.
+            // and the availability flags stay false. A controller from an earlier sign-in is
+            // released first.
+            if (_cc != null) _cc.Release();
             _cc = new DefaultDisplayColorController(IntPtr.Zero);
             var initExcept = _cc.Init();
             if (initExcept != null)

@@ -60,6 +60,12 @@ namespace MelraZo.ImageAdjust.Tests
             Assert.True(setting.IsImageAdjustEabled);
             Assert.Equal(40, setting.Contrast);
             Assert.False(SignIn("bob").GetSetting("Race").IsImageAdjustEabled);
+
+            // A user switch on the same module, with no Dispose in between.
+            var module = SignIn("alice");
+            CortexContext.Default.Authentication.User = "bob";
+            module.OnUserLoggedIn(CortexContext.Default.Authentication);
+            Assert.False(module.GetSetting("Race").IsImageAdjustEabled);
         }
 
         [Fact]
