@@ -259,7 +259,10 @@ namespace MelraZo.ImageAdjust
             // On failure _cc becomes null. Every setter, reset and apply then skips the display,
             // and the availability flags stay false. A controller from an earlier sign-in is
             // released first.
-            if (_cc != null) _cc.Release();
+            if (_cc != null)
+            {
+                _cc.Release();
+            }
             _cc = new DefaultDisplayColorController(IntPtr.Zero);
             var initExcept = _cc.Init();
             if (initExcept != null)
