@@ -403,16 +403,14 @@ namespace MelraZo.ImageAdjust
             {
                 try
                 {
-                    string json = string.Empty;
                     // The setting is read from the signed-in user's configuration under the path
                     // given by GetSettingPath.
-                    json = CortexContext.Default.Configuration.Read(GetSettingPath(), true);
+                    var json = CortexContext.Default.Configuration.Read(GetSettingPath(), true);
                     // Empty stored data leaves the current dictionary in place instead of clearing
                     // it.
                     if (!string.IsNullOrEmpty(json))
                     {
-                        var dic = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, ImageAdjustSetting>>(json);
-                        _settingDic = dic;
+                        _settingDic = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, ImageAdjustSetting>>(json);
                     }
                 }
                 catch (Exception e)
