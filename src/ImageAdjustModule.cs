@@ -366,7 +366,7 @@ namespace MelraZo.ImageAdjust
             // Only supported channels take live values. The others stay at the default of 0.
             if (_cc != null)
             {
-                if (_cc.IsContrastAvailable)   setting.Contrast=_cc.Contrast;
+                if (_cc.IsContrastAvailable) setting.Contrast = _cc.Contrast;
                 if (_cc.IsHueAvailable) setting.Hue = _cc.Hue;
                 if (_cc.IsLuminosityAvailable) setting.Luminosity = _cc.Luminosity;
                 if (_cc.IsSaturationAvailable) setting.Saturation = _cc.Saturation;
